@@ -1,0 +1,369 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+
+
+/// <summary>
+/// The file state lives in the static Module1._dtaus, so every instance reads and writes the same
+/// file.
+/// </summary>
+public class SZDTAus : IDisposable
+{
+	private unsafe sbyte* stringToChar(string str)
+	{
+		int num;
+		byte[] bytes = Encoding.GetEncoding("iso-8859-15").GetBytes(str);
+		// One extra byte holds the terminator. Callers free the buffer with Module1.lz.
+		sbyte* ptr = (sbyte*)Module1.mf((uint)((int)bytes.Length + 1));
+		ptr[bytes.Length] = 0;
+		num = 0;
+		if (0 < bytes.Length)
+		{
+			do
+			{
+				ptr[num] = (sbyte)bytes[num];
+				num++;
+			}
+			while (num < (int)bytes.Length);
+		}
+		return ptr;
+	}
+
+	private unsafe string charToString(sbyte* str, int len)
+	{
+		int num;
+		byte[] numArray;
+		Encoding encoding = Encoding.GetEncoding("iso-8859-15");
+		numArray = new byte[len];
+		Marshal.Copy((IntPtr)str, numArray, 0, len);
+		num = 0;
+		if (0 < len)
+		{
+			do
+			{
+				// Bytes 91, 92, 93 and 126 are replaced by 196, 214, 220 and 223 before decoding,
+				// so those four bytes never come back as themselves.
+				switch (numArray[num] - 91)
+				{
+					case 0:
+					{
+						numArray[num] = 196;
+						break;
+					}
+					case 1:
+					{
+						numArray[num] = 214;
+						break;
+					}
+					case 2:
+					{
+						numArray[num] = 220;
+						break;
+					}
+					case 35:
+					{
+						numArray[num] = 223;
+						break;
+					}
+				}
+				num++;
+			}
+			while (num < len);
+		}
+		return encoding.GetString(numArray);
+	}
+
+	private unsafe string charToString(sbyte* str)
+	{
+		sbyte* numPointer = str;
+		if (*str != 0)
+		{
+			do
+			{
+				numPointer = numPointer + 1;
+			}
+			while (*numPointer != 0);
+		}
+		int num = (int)((long)numPointer - (long)str);
+		return this.charToString(str, num);
+	}
+
+	public unsafe SZDTAus()
+	{
+		DTAusFile* dTAusFilePointer = (DTAusFile*)Module1.@new(584);
+		bool flag = false;
+		DTAusFile* dTAusFilePointer1;
+		try
+		{
+			if (dTAusFilePointer != null)
+			{
+				// If hg throws, flag stays false and the finally block frees the raw 584-byte
+				// block.
+				dTAusFilePointer1 = Module1.hg(dTAusFilePointer);
+			}
+			else
+			{
+				dTAusFilePointer1 = null;
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				Module1.delete((void*)dTAusFilePointer);
+			}
+		}
+		Module1._dtaus = dTAusFilePointer1;
+	}
+
+	private unsafe void releaseFile()
+	{
+		DTAusFile* mDTAus = Module1._dtaus;
+		if (Module1._dtaus != null)
+		{
+			Module1.hh(Module1._dtaus);
+			Module1.delete((void*)mDTAus);
+		}
+	}
+
+	public unsafe void prepareReadRecords()
+	{
+		DTAusFile* dTAusFilePointer;
+		DTAusFile* mDTAus = Module1._dtaus;
+		if (Module1._dtaus != null)
+		{
+			Module1.hh(Module1._dtaus);
+			Module1.delete((void*)mDTAus);
+		}
+		DTAusFile* dTAusFilePointer1 = (DTAusFile*)Module1.@new(584);
+		bool flag = false;
+		try
+		{
+			if (dTAusFilePointer1 != null)
+			{
+				dTAusFilePointer = Module1.hg(dTAusFilePointer1);
+			}
+			else
+			{
+				dTAusFilePointer = null;
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				Module1.delete((void*)dTAusFilePointer1);
+			}
+		}
+		Module1._dtaus = dTAusFilePointer;
+	}
+
+	public unsafe void prepareAddRecords(ETransactionType type)
+	{
+		DTAusFile* dTAusFilePointer;
+		DTAusFile* mDTAus = Module1._dtaus;
+		if (Module1._dtaus != null)
+		{
+			Module1.hh(Module1._dtaus);
+			Module1.delete((void*)mDTAus);
+		}
+		DTAusFile* dTAusFilePointer1 = (DTAusFile*)Module1.@new(584);
+		bool flag = false;
+		try
+		{
+			if (dTAusFilePointer1 != null)
+			{
+				dTAusFilePointer = Module1.hg(dTAusFilePointer1);
+			}
+			else
+			{
+				dTAusFilePointer = null;
+			}
+			flag = true;
+		}
+		finally
+		{
+			if (!flag)
+			{
+				Module1.delete((void*)dTAusFilePointer1);
+			}
+		}
+		Module1._dtaus = dTAusFilePointer;
+		*(int*)((byte*)dTAusFilePointer + 580) = (int)type;
+		Module1.kc((DTAusHeader*)dTAusFilePointer, type);
+		*(int*)((byte*)Module1._dtaus + 560) = 0;
+		*(int*)((byte*)Module1._dtaus + 564) = 1;
+		*(int*)((byte*)Module1._dtaus + 548) = 2;
+		*(int*)((byte*)Module1._dtaus + 552) = 3;
+		*(int*)((byte*)Module1._dtaus + 556) = 4;
+		*(int*)((byte*)Module1._dtaus + 568) = 5;
+	}
+
+	public unsafe void SetUserName(string name)
+	{
+		sbyte* numPointer = this.stringToChar(name);
+		Module1.jm(Module1._dtaus, numPointer);
+		Module1.lz((void*)numPointer);
+	}
+
+	public unsafe void SetUserBLZ(string blz)
+	{
+		sbyte* numPointer = this.stringToChar(blz);
+		Module1.jn(Module1._dtaus, numPointer);
+		Module1.lz((void*)numPointer);
+	}
+
+	public unsafe void SetUserKtoNr(string kto)
+	{
+		sbyte* numPointer = this.stringToChar(kto);
+		Module1.jo(Module1._dtaus, numPointer);
+		Module1.lz((void*)numPointer);
+	}
+
+	public unsafe void SetCurrentDate(string cd)
+	{
+		sbyte* numPointer = this.stringToChar(cd);
+		Module1.jp(Module1._dtaus, numPointer);
+		Module1.lz((void*)numPointer);
+	}
+
+	public unsafe void SetActiveDate(string cd)
+	{
+		sbyte* numPointer = this.stringToChar(cd);
+		Module1.jq(Module1._dtaus, numPointer);
+		Module1.lz((void*)numPointer);
+	}
+
+	public unsafe int getRecordCount()
+	{
+		std.y* yPointer = (std.y*)((byte*)Module1._dtaus + 516);
+		// The two pointers at 516 and 520 are 4 bytes apart. Their byte distance shifted by 2
+		// counts 4-byte entries, so 40 bytes gives 10 records.
+		return (*(int*)((byte*)yPointer + 4) - *(int*)yPointer) >> 2;
+	}
+
+	public unsafe SZDTAusResult getResult()
+	{
+		sbyte* data = (sbyte*)Module1._dtaus;
+		SZDTAusResult result = new SZDTAusResult();
+		result.Name = this.charToString(data + 23, 27);
+		// The creation date has a two-digit year, for example "24.12.23".
+		result.CreationDate = string.Concat(this.charToString(data + 50, 2), ".", this.charToString(data + 52, 2), ".", this.charToString(data + 54, 2));
+
+		int blanks = 0;
+		while (data[95 + blanks] == 32)
+		{
+			blanks = blanks + 1;
+			if (blanks >= 8)
+			{
+				break;
+			}
+		}
+		// Eight blanks mean no execution date, so the creation date is reported instead.
+		if (blanks >= 8)
+		{
+			result.PerformDate = result.CreationDate;
+		}
+		else
+		{
+			result.PerformDate = string.Concat(this.charToString(data + 95, 2), ".", this.charToString(data + 97, 2), ".", this.charToString(data + 99, 4));
+		}
+
+		int ktoZeros = 0;
+		// Leading zeros are stripped, but at least one digit is always kept. For example
+		// "0001234567" becomes "1234567", and all zeros become "0".
+		while (data[60 + ktoZeros] == 48)
+		{
+			ktoZeros = ktoZeros + 1;
+			if (ktoZeros >= 9)
+			{
+				break;
+			}
+		}
+		result.KTONR = this.charToString(data + 60 + ktoZeros, 10 - ktoZeros);
+
+		int blzZeros = 0;
+		while (data[7 + blzZeros] == 48)
+		{
+			blzZeros = blzZeros + 1;
+			if (blzZeros >= 7)
+			{
+				break;
+			}
+		}
+		result.BLZ = this.charToString(data + 7 + blzZeros, 8 - blzZeros);
+
+		int chkBlzZeros = 0;
+		while (data[435 + chkBlzZeros] == 48)
+		{
+			chkBlzZeros = chkBlzZeros + 1;
+			if (chkBlzZeros >= 16)
+			{
+				break;
+			}
+		}
+		result.ChkBLZ = this.charToString(data + 435 + chkBlzZeros, 17 - chkBlzZeros);
+
+		int chkKtoZeros = 0;
+		while (data[418 + chkKtoZeros] == 48)
+		{
+			chkKtoZeros = chkKtoZeros + 1;
+			if (chkKtoZeros >= 16)
+			{
+				break;
+			}
+		}
+		result.ChkKtoNr = this.charToString(data + 418 + chkKtoZeros, 17 - chkKtoZeros);
+
+		int totalZeros = 0;
+		while (data[452 + totalZeros] == 48)
+		{
+			totalZeros = totalZeros + 1;
+			if (totalZeros >= 10)
+			{
+				break;
+			}
+		}
+		// There are 11 euro digits at 452 and 2 cent digits at 463, so "00000012345" and "67" give
+		// "12345,67".
+		result.TotalEUR = string.Concat(this.charToString(data + 452 + totalZeros, 11 - totalZeros), ",", this.charToString(data + 463, 2));
+
+		int setZeros = 0;
+		while (data[398 + setZeros] == 48)
+		{
+			setZeros = setZeros + 1;
+			if (setZeros >= 6)
+			{
+				break;
+			}
+		}
+		result.NumberOfCSets = this.charToString(data + 398 + setZeros, 7 - setZeros);
+		result.TransType = (ETransactionType)(*(int*)((byte*)Module1._dtaus + 580));
+		return result;
+	}
+
+	protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] 
+	bool flag)
+	{
+		// Nulling the pointer lets later Dispose calls skip the free. With flag false nothing is
+		// released.
+		if (flag)
+		{
+			DTAusFile* mDTAus = Module1._dtaus;
+			if (Module1._dtaus != null)
+			{
+				Module1.hh(Module1._dtaus);
+				Module1.delete((void*)mDTAus);
+				Module1._dtaus = null;
+			}
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}
