@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -342,6 +345,174 @@ public class SZDTAus : IDisposable
 		result.NumberOfCSets = this.charToString(data + 398 + setZeros, 7 - setZeros);
 		result.TransType = (ETransactionType)(*(int*)((byte*)Module1._dtaus + 580));
 		return result;
+	}
+
+	/// <summary>
+	/// Reads a source table: the CSV that DTAUSDocument1.exportCSV writes, a header line and then
+	/// Nummer, Name, Vorname, BLZ, Konto, Betrag in euros and Verwendungszweck. Amounts become whole
+	/// cents.
+	/// </summary>
+	public unsafe void readRecords(string path)
+	{
+		string[] lines = File.ReadAllLines(path, Encoding.GetEncoding(1250));
+		for (int i = 1; i < lines.Length; i++)
+		{
+			List<string> cols = new List<string>();
+			StringBuilder col = new StringBuilder();
+			bool quoted = false;
+			for (int j = 0; j < lines[i].Length; j++)
+			{
+				char ch = lines[i][j];
+				if (ch == '"' && quoted && j + 1 < lines[i].Length && lines[i][j + 1] == '"')
+				{
+					col.Append(ch);
+					j++;
+				}
+				else if (ch == '"')
+				{
+					quoted = !quoted;
+				}
+				else if (ch == ',' && !quoted)
+				{
+					cols.Add(col.ToString());
+					col.Length = 0;
+				}
+				else
+				{
+					col.Append(ch);
+				}
+			}
+			cols.Add(col.ToString());
+			if (cols.Count < 7)
+			{
+				continue;
+			}
+			// "12.50" and "12,50" both give 1250; an amount that does not parse stays empty.
+			decimal euro;
+			string cents = "";
+			if (decimal.TryParse(cols[5].Trim().Replace(',', '.'), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out euro))
+			{
+				cents = ((long)Math.Round(euro * 100)).ToString();
+			}
+			Module1.push(Module1._dtaus, new string[] { cols[1], cols[2], cols[3].Trim(), cols[4].Trim(), cents, cols[6] });
+		}
+	}
+
+	public unsafe SZDTAusRecord getRecord(int index)
+	{
+		string[] fields = Module1.record(Module1._dtaus, index);
+		SZDTAusRecord record = new SZDTAusRecord();
+		record.Name = fields[0];
+		record.Vorname = fields[1];
+		record.BLZ = fields[2];
+		record.Konto = fields[3];
+		record.Betrag = fields[4];
+		record.Zweck = fields[5];
+		return record;
+	}
+
+	public unsafe void addRecord(SZDTAusRecord record)
+	{
+		Module1.push(Module1._dtaus, new string[] { record.Name ?? "", record.Vorname ?? "", record.BLZ ?? "", record.Konto ?? "", record.Betrag ?? "", record.Zweck ?? "" });
+	}
+
+	/// <summary>
+	/// Returns the whole DTAUS file: the A record, a C record for each added record and the E
+	/// record, which also stays in the block for getResult.
+	/// </summary>
+	public unsafe byte[] Write2Mem()
+	{
+		MemoryStream file = new MemoryStream();
+		byte[] record = new byte[128];
+		Marshal.Copy((IntPtr)Module1._dtaus, record, 0, 128);
+		file.Write(record, 0, 128);
+		long* sums = stackalloc long[3];
+		sums[0] = 0;
+		sums[1] = 0;
+		sums[2] = 0;
+		int count = this.getRecordCount();
+		for (int i = 0; i < count; i++)
+		{
+			record = Module1.cr(Module1._dtaus, i, sums);
+			file.Write(record, 0, record.Length);
+		}
+		Module1.er(Module1._dtaus, count, sums);
+		record = new byte[128];
+		Marshal.Copy((IntPtr)((byte*)Module1._dtaus + 388), record, 0, 128);
+		file.Write(record, 0, 128);
+		return file.ToArray();
+	}
+
+	private static string digits(string number)
+	{
+		number = number.TrimStart('0');
+		return number.Length == 0 ? "0" : number;
+	}
+
+	/// <summary>
+	/// Reads a DTAUS file back: the A and E records into the block, the C records into the list
+	/// and the transaction type, from the first text key, into offset 580.
+	/// </summary>
+	public unsafe bool ReadFromMem(byte[] data)
+	{
+		this.prepareReadRecords();
+		if (data == null || data.Length < 256 || data[4] != 'A')
+		{
+			return false;
+		}
+		byte* block = (byte*)Module1._dtaus;
+		ETransactionType type = data[5] == 'L' ? ETransactionType.LASTSCHRIFT_EINZUGSERMAECHTIGUNG : ETransactionType.GUTSCHRIFT_UEBERWEISUNG;
+		int pos = 128;
+		try
+		{
+			fixed (byte* d = data)
+			{
+				sbyte* s = (sbyte*)d;
+				Marshal.Copy(data, 0, (IntPtr)block, 128);
+				while (pos + 256 <= data.Length && data[pos + 4] == 'C')
+				{
+					int parts = int.Parse(this.charToString(s + pos + 185, 2));
+					int size = 128 * (parts <= 2 ? 2 : 2 + (parts + 1) / 4);
+					if (pos + size > data.Length)
+					{
+						return false;
+					}
+					string name = this.charToString(s + pos + 93, 27);
+					string zweck = this.charToString(s + pos + 155, 27);
+					for (int i = 0; i < parts; i++)
+					{
+						int at = pos + (i < 2 ? 187 + 29 * i : 256 + 128 * ((i - 2) / 4) + 29 * ((i - 2) % 4));
+						string kind = this.charToString(s + at, 2);
+						if (kind == "01")
+						{
+							name += this.charToString(s + at + 2, 27);
+						}
+						else if (kind == "02")
+						{
+							zweck += this.charToString(s + at + 2, 27);
+						}
+					}
+					if (pos == 128)
+					{
+						string key = this.charToString(s + pos + 44, 2);
+						type = key == "05" ? ETransactionType.LASTSCHRIFT_EINZUGSERMAECHTIGUNG : key == "53" ? ETransactionType.GUTSCHRIFT_LOHNGEHALT : ETransactionType.GUTSCHRIFT_UEBERWEISUNG;
+					}
+					Module1.push(Module1._dtaus, new string[] { name.TrimEnd(), "", digits(this.charToString(s + pos + 13, 8)), digits(this.charToString(s + pos + 21, 10)), digits(this.charToString(s + pos + 79, 11)), zweck.TrimEnd() });
+					pos += size;
+				}
+			}
+		}
+		catch (FormatException)
+		{
+			return false;
+		}
+		if (pos + 128 > data.Length || data[pos + 4] != 'E')
+		{
+			return false;
+		}
+		Marshal.Copy(data, pos, (IntPtr)(block + 388), 128);
+		*(int*)(block + 580) = (int)type;
+		return true;
 	}
 
 	protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] 

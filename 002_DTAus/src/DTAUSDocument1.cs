@@ -28,9 +28,8 @@ namespace DTAus
 		public List<DTAusRecord> DTAUSRecordList;
 		
 		/// <summary>
-		/// Converts a document in the older DTAUSDocument format. The history list is left null
-		/// here, so dtausCount, addDTAUSRecord and deletePreparedRecords cannot be used on the
-		/// result until it is set.
+		/// Converts a document in the older DTAUSDocument format, which has no history list; the
+		/// result starts with an empty one.
 		/// </summary>
 		public DTAUSDocument1(DTAUSDocument doc)
 		{
@@ -41,6 +40,7 @@ namespace DTAus
 			lastError = "";
 			
 			Mitgliederliste = new List<Mitgliedsdaten>();
+			DTAUSRecordList = new List<DTAusRecord>();
 			if(doc.records != null) {
 				foreach(SZDTAusRecord r in doc.records) {
 					Mitgliederliste.Add(new Mitgliedsdaten(r));

@@ -1,4 +1,4 @@
-namespace Excel {
+namespace Microsoft.Office.Interop.Excel {
     using System.Runtime.InteropServices;
     using System;
     using System.Collections;
@@ -119,5 +119,38 @@ namespace Excel {
         xlOtherSessionChanges = 3,
         
         xlUserResolution = 1,
+    }
+    
+    /// <summary>
+    /// The application object that ExcelImporter creates through COM: its Workbooks and Quit.
+    /// </summary>
+    [ComImport()]
+    [GuidAttribute("000208D5-0000-0000-C000-000000000046")]
+    [TypeIdentifierAttribute()]
+    public interface Application {
+        
+        [DispIdAttribute(572)]
+        Workbooks Workbooks { [return: MarshalAsAttribute(UnmanagedType.Interface)] get; }
+        
+        [DispIdAttribute(302)]
+        void Quit() ;
+    }
+    
+    /// <summary>
+    /// The workbook interface over _Workbook, which Workbooks.Open returns.
+    /// </summary>
+    [ComImport()]
+    [GuidAttribute("000208DA-0000-0000-C000-000000000046")]
+    [TypeIdentifierAttribute()]
+    public interface Workbook : _Workbook {
+    }
+    
+    /// <summary>
+    /// Passed as SaveAs's FileFormat argument; xlCSV saves the active sheet as comma-separated text.
+    /// </summary>
+    [TypeIdentifierAttribute("00020813-0000-0000-c000-000000000046", "Excel.XlFileFormat")]
+    public enum XlFileFormat {
+        
+        xlCSV = 6,
     }
 }
