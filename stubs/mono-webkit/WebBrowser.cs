@@ -202,11 +202,6 @@ namespace Mono.WebKit
 					link.Text = Caption(e);
 					link.LinkClicked += delegate { node.OnClick(); Follow(e.GetAttribute("href")); };
 					Add(link, bold, false);
-				} else if (node.Clickable || tag == "BUTTON" || (tag == "INPUT" && (type == "button" || type == "submit"))) {
-					Button button = new Button();
-					button.Text = tag == "INPUT" ? e.GetAttribute("value") : Caption(e);
-					button.Click += delegate { node.OnClick(); };
-					Add(button, bold, false);
 				} else if (tag == "INPUT" && type == "checkbox") {
 					CheckBox box = new CheckBox();
 					box.Checked = e.HasAttribute("checked");
@@ -220,6 +215,11 @@ namespace Mono.WebKit
 						node.OnClick();
 					};
 					Add(box, bold, wrong);
+				} else if (node.Clickable || tag == "BUTTON" || (tag == "INPUT" && (type == "button" || type == "submit"))) {
+					Button button = new Button();
+					button.Text = tag == "INPUT" ? e.GetAttribute("value") : Caption(e);
+					button.Click += delegate { node.OnClick(); };
+					Add(button, bold, false);
 				} else if (tag == "INPUT" && type != "hidden") {
 					TextBox box = new TextBox();
 					box.Text = e.GetAttribute("value") ?? "";
