@@ -40,6 +40,8 @@ test)
 start)
 	need xvfb-run xvfb xauth
 	mkdir -p "$HOME/Desktop"
+	# The program reads dates and amounts as German users type them.
+	export LANG=de_DE.UTF-8 LC_ALL=de_DE.UTF-8
 	# Without an input method, Mono's keyboard code must not open one: it crashes under Xvfb.
 	export MONO_WINFORMS_XIM_STYLE=disabled MONO_BROWSER_ENGINE=webkit LD_LIBRARY_PATH="$PWD/$out${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
 	file=${2:+$(realpath "$2")}
