@@ -131,6 +131,26 @@ namespace DTAus.Tests
 		}
 
 		[Fact]
+		public void LongNameAndPurposeTakeAThirdSection()
+		{
+			DTAUSDocument1 doc = Verein("GUTSCHRIFT_UEBERWEISUNG");
+			doc.Mitgliederliste.Clear();
+			string zweck = "Rechnung 2024-117 vom 3.5. Reparatur der Vereinsheizung und Material, Teil zwei";
+			doc.Mitgliederliste.Add(DocumentTests.Member("Schmidt-Lüdenscheid-Hansen", "Anna", "10070000", "55", "9999", zweck));
+			doc.addDTAUSRecord();
+
+			byte[] data = doc.DTAUSRecordList[0].data;
+			Assert.Equal(128 + 384 + 128, data.Length);
+			// One part continues the name and two continue the purpose: 187 + 3 x 29 bytes.
+			Assert.Equal("0274CGK", Latin.GetString(data, 128, 5) + Latin.GetString(data, 5, 2));
+			SZDTAus dtaus = new SZDTAus();
+			Assert.True(doc.DTAUSRecordList[0].fillDTAUS(dtaus));
+			Assert.Equal(ETransactionType.GUTSCHRIFT_UEBERWEISUNG, dtaus.getResult().TransType);
+			Assert.Equal("SCHMIDT-LÜDENSCHEID-HANSEN, ANNA", dtaus.getRecord(0).Name);
+			Assert.Equal(zweck.ToUpperInvariant(), dtaus.getRecord(0).Zweck);
+		}
+
+		[Fact]
 		public void UnknownOriginatorBLZIsRefused()
 		{
 			DTAUSDocument1 doc = Verein("LASTSCHRIFT_EINZUGSERMAECHTIGUNG");

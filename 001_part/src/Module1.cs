@@ -25,7 +25,8 @@ namespace std
 {
 	/// <summary>
 	/// The record list at offset 516. first and last are byte positions in items, which holds one
-	/// 4-byte entry for each record: where its six strings start in text.
+	/// 4-byte entry for each record: where its six strings start in text. The pointers sit at
+	/// 528 and 536 of the block, on 8-byte boundaries.
 	/// </summary>
 	[StructLayout(LayoutKind.Explicit, Size = 32)]
 	public unsafe struct y
@@ -36,9 +37,9 @@ namespace std
 		public int last;
 		[FieldOffset(8)]
 		public int size;
-		[FieldOffset(16)]
+		[FieldOffset(12)]
 		public int* items;
-		[FieldOffset(24)]
+		[FieldOffset(20)]
 		public char* text;
 	}
 }
