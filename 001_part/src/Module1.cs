@@ -243,6 +243,23 @@ public static unsafe class Module1
 	}
 
 	/// <summary>
+	/// The bytes of a C record with that many extension parts: two 128-byte sections hold the
+	/// first two parts, each further section four more.
+	/// </summary>
+	public static int size(int parts)
+	{
+		return 128 * (parts <= 2 ? 2 : 2 + (parts + 1) / 4);
+	}
+
+	/// <summary>
+	/// Where extension part i starts in its C record.
+	/// </summary>
+	public static int part(int i)
+	{
+		return i < 2 ? 187 + 29 * i : 256 + 128 * ((i - 2) / 4) + 29 * ((i - 2) % 4);
+	}
+
+	/// <summary>
 	/// Builds the C record of one list entry in 128-byte sections, and adds its account number,
 	/// BLZ and amount to sums.
 	/// </summary>
@@ -261,7 +278,7 @@ public static unsafe class Module1
 			parts.Add("02" + rec[5].Substring(i, Math.Min(27, rec[5].Length - i)));
 		}
 		ETransactionType type = (ETransactionType)(*(int*)(a + 580));
-		byte[] data = new byte[128 * (parts.Count <= 2 ? 2 : 2 + (parts.Count + 1) / 4)];
+		byte[] data = new byte[size(parts.Count)];
 		fixed (byte* c = data)
 		{
 			field(c, data.Length, "", false);
@@ -283,7 +300,7 @@ public static unsafe class Module1
 			field(c + 185, 2, parts.Count.ToString(), true);
 			for (int i = 0; i < parts.Count; i++)
 			{
-				field(c + (i < 2 ? 187 + 29 * i : 256 + 128 * ((i - 2) / 4) + 29 * ((i - 2) % 4)), 29, parts[i], false);
+				field(c + part(i), 29, parts[i], false);
 			}
 		}
 		sums[0] += long.Parse(rec[3]);

@@ -472,7 +472,7 @@ public class SZDTAus : IDisposable
 				while (pos + 256 <= data.Length && data[pos + 4] == 'C')
 				{
 					int parts = int.Parse(this.charToString(s + pos + 185, 2));
-					int size = 128 * (parts <= 2 ? 2 : 2 + (parts + 1) / 4);
+					int size = Module1.size(parts);
 					if (pos + size > data.Length)
 					{
 						return false;
@@ -481,7 +481,7 @@ public class SZDTAus : IDisposable
 					string zweck = this.charToString(s + pos + 155, 27);
 					for (int i = 0; i < parts; i++)
 					{
-						int at = pos + (i < 2 ? 187 + 29 * i : 256 + 128 * ((i - 2) / 4) + 29 * ((i - 2) % 4));
+						int at = pos + Module1.part(i);
 						string kind = this.charToString(s + at, 2);
 						if (kind == "01")
 						{
