@@ -122,9 +122,16 @@ namespace Mono.WebKit
 			}
 		}
 
+		/// <summary>
+		/// Shows the page again. The keyboard focus of a control that goes passes to the WebBrowser
+		/// itself, whose keys then raise its PreviewKeyDown.
+		/// </summary>
 		private void Show()
 		{
 			pending = false;
+			if (view.ContainsFocus) {
+				host.Focus();
+			}
 			view.SuspendLayout();
 			while (view.Controls.Count > 0) {
 				view.Controls[0].Dispose();
@@ -142,11 +149,12 @@ namespace Mono.WebKit
 		}
 
 		/// <summary>
-		/// A control's caption: its text, or else its title or that of an element inside it.
+		/// A control's caption: its text, or else the title of an element inside it, which the
+		/// program may change, or else its own title.
 		/// </summary>
 		private static string Caption(Dom.IElement e)
 		{
-			Dom.IElement titled = e.HasAttribute("title") ? e : e.QuerySelector("[title]");
+			Dom.IElement titled = e.QuerySelector("[title]") ?? (e.HasAttribute("title") ? e : null);
 			string text = Text(e.TextContent);
 			return text.Length > 0 || titled == null ? text : titled.GetAttribute("title");
 		}
@@ -165,8 +173,17 @@ namespace Mono.WebKit
 			if (invalid) {
 				control.BackColor = Color.MistyRose;
 			}
+			control.PreviewKeyDown += KeyPressed;
 			view.Controls.Add(control);
 			last = control;
+		}
+
+		/// <summary>
+		/// A key pressed in the page raises the WebBrowser's PreviewKeyDown, as in Internet Explorer.
+		/// </summary>
+		private void KeyPressed(object sender, PreviewKeyDownEventArgs e)
+		{
+			typeof(Control).GetMethod("OnPreviewKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(host, new object[] { e });
 		}
 
 		private void Break()
