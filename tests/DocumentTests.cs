@@ -49,6 +49,16 @@ namespace DTAus.Tests
 			Assert.Equal("Müller", read.Mitgliederliste[0].Name);
 			Assert.False(read.Mitgliederliste[0].Enabled);
 			Assert.Equal("1250", DTAUSDocumentFactory.tryReadDoc(doc.docPath).Mitgliederliste[0].Betrag);
+
+			// A file that is there but reads as neither format opens as nothing, so no save overwrites it.
+			string broken = Temp("kaputt.dtam");
+			File.WriteAllText(broken, File.ReadAllText(doc.docPath).Substring(0, 300));
+			Assert.Null(DTAUSDocumentFactory.readDoc1(broken));
+			Assert.Null(DTAUSDocumentFactory.tryReadDoc(broken));
+			string other = Temp("fremd.dtam");
+			File.WriteAllText(other, "<?xml version=\"1.0\"?><andere />");
+			Assert.Null(DTAUSDocumentFactory.readDoc1(other));
+			Assert.Equal(0, DTAUSDocumentFactory.readDoc1(Temp("neu.dtam")).recordCount);
 		}
 
 		[Fact]
@@ -134,9 +144,15 @@ namespace DTAus.Tests
 			cmds.doIt(doc, new CmdChangeData(0, changed));
 			Assert.Equal("42", doc.Mitgliederliste[0].Konto);
 			Assert.False(doc.Mitgliederliste[0].Enabled);
+			cmds.undo();
+			Assert.Equal("", doc.Mitgliederliste[0].Konto);
+			cmds.undo();
+			Assert.True(doc.Mitgliederliste[0].Enabled);
 
 			cmds.doIt(doc, new CmdAddData(doc.recordCount, Member("Neu", "", "", "", "", "")));
 			Assert.Equal("Neu", doc.Mitgliederliste[1].Name);
+			cmds.undo();
+			Assert.Equal(1, doc.recordCount);
 		}
 
 		[Fact]

@@ -117,6 +117,7 @@ public class SZDTAus : IDisposable
 				Module1.delete((void*)dTAusFilePointer);
 			}
 		}
+		this.releaseFile();
 		Module1._dtaus = dTAusFilePointer1;
 	}
 

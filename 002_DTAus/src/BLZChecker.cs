@@ -33,11 +33,12 @@ namespace DTAus
             // The map is assigned before reading, so a failed or partial load is kept and never
             // retried.
             blzMap = new Dictionary<string, BLZChecker.BLZData>();
+            FileStream fs = null;
             try 
             {
                 string basePath = Path.GetDirectoryName( Application.ExecutablePath );
                 string bf = basePath + Path.DirectorySeparatorChar + "blz.txt";
-                FileStream fs = new FileStream( bf, FileMode.Open, FileAccess.Read );
+                fs = new FileStream( bf, FileMode.Open, FileAccess.Read );
 		        BLZChecker.BLZFileData fileData = new BLZChecker.BLZFileData();
                 // Read returns false on a short record, which ends the loop quietly; a trailing
                 // partial record is skipped.
@@ -62,6 +63,13 @@ namespace DTAus
                 // Any read error, including a missing file, only shows a message; lookups then
                 // find no bank codes.
                 MessageBox.Show( e.Message, "Fehler beim Einlesen der Bankleitzahlendatei" );
+            }
+            finally
+            {
+                if ( fs != null ) 
+                {
+                    fs.Close();
+                }
             }
         }
                              

@@ -31,7 +31,7 @@ namespace DTAus
     }
 
     /// <summary>
-    /// Linear undo history; index points at the last applied command and starts at 0 on an empty
+    /// Linear undo history; index points at the last applied command and starts at -1 on an empty
     /// list.
     /// </summary>
     class Commands
@@ -42,6 +42,7 @@ namespace DTAus
         public Commands()
         {
             commands = new List<Cmd>();
+            index = -1;
         }
 
 
@@ -169,8 +170,8 @@ namespace DTAus
         public override void doIt(DTAUSDocument1 doc)
         {
             base.doIt(doc);
-            doc.Mitgliederliste[index] = neuDaten;
             altDaten = doc.Mitgliederliste[index];
+            doc.Mitgliederliste[index] = neuDaten;
         }
 
         public override void undoIt()
@@ -204,7 +205,7 @@ namespace DTAus
 
         public override void undoIt()
         {
-            throw new Exception("todo");
+            doc.Mitgliederliste.RemoveAt(index);
         }
     }
 }

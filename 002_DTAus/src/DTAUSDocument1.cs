@@ -136,11 +136,19 @@ namespace DTAus
 				// the quoted field.
 				string betrag = eur.ToString("0.00");
 				sw.WriteLine("\"{0}\",\"{1}\",\"{2}\",\"{3}\",\"{4}\",\"{5}\",\"{6}\"",
-				             i, data.Name, data.Vorname, data.BLZ, data.Konto,
-				             betrag, data.Zweck);
+				             i, csvText(data.Name), csvText(data.Vorname), csvText(data.BLZ), csvText(data.Konto),
+				             betrag, csvText(data.Zweck));
 				i++;
 			}
 			sw.Close();
+		}
+		
+		/// <summary>
+		/// A quote inside a quoted CSV field is written twice.
+		/// </summary>
+		private static string csvText(string value)
+		{
+			return (value ?? "").Replace("\"", "\"\"");
 		}
 		
 		private static string htmlText(object value)
@@ -210,8 +218,9 @@ namespace DTAus
 		}
 		
 		/// <summary>
-		/// These comparers compare the stored strings ordinally by culture, so Betrag sorts as
-		/// text. Example: "900" sorts after "1000". A null field throws during Sort.
+		/// These comparers compare the stored strings by culture; Betrag, whole cents without leading
+		/// zeros, compares shorter first, so "900" sorts before "1000". A null field throws during
+		/// Sort.
 		/// </summary>
 		static int CompareByZweckAsc(Mitgliedsdaten x, Mitgliedsdaten y) {
 			return x.Zweck.CompareTo(y.Zweck);
@@ -232,10 +241,10 @@ namespace DTAus
 			return y.Konto.CompareTo(x.Konto);
 		}
 		static int CompareByBetragAsc(Mitgliedsdaten x, Mitgliedsdaten y) {
-			return x.Betrag.CompareTo(y.Betrag);
+			return x.Betrag.Length != y.Betrag.Length ? x.Betrag.Length.CompareTo(y.Betrag.Length) : x.Betrag.CompareTo(y.Betrag);
 		}
 		static int CompareByBetragDesc(Mitgliedsdaten x, Mitgliedsdaten y) {
-			return y.Betrag.CompareTo(x.Betrag);
+			return y.Betrag.Length != x.Betrag.Length ? y.Betrag.Length.CompareTo(x.Betrag.Length) : y.Betrag.CompareTo(x.Betrag);
 		}
 		static int CompareByVornameAsc(Mitgliedsdaten x, Mitgliedsdaten y) {
 			return x.Vorname.CompareTo(y.Vorname);
@@ -329,11 +338,12 @@ namespace DTAus
 			string path = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
 			path += "\\dtaus0.txt";
 			try {
-				FileStream fs = new FileStream(path, FileMode.Create);
-				BinaryWriter w = new BinaryWriter(fs);
-				byte[] buf = ds.Write2Mem();
-				w.Write(buf);
-				w.Close();
+				using (FileStream fs = new FileStream(path, FileMode.Create)) {
+					BinaryWriter w = new BinaryWriter(fs);
+					byte[] buf = ds.Write2Mem();
+					w.Write(buf);
+					w.Close();
+				}
 			}
 			catch(Exception) {
 				lastError = "DTAUS-Datei \"" + path
@@ -391,7 +401,7 @@ namespace DTAus
 				}
 				catch(Exception) {
 					lastError = "DTAUS-Begleitdatei \"" + path
-						+ "\"konnte nicht geschrieben werden.<br />"
+						+ "\"konnte nicht geschrieben werden. "
 						+ "Bitte löschen/verschieben Sie zunächst die existierende " 
 						+ "Datei vom Desktop!";
 				}
@@ -423,20 +433,23 @@ namespace DTAus
 		}
 		
 		/// <summary>
-		/// Deletion flags become final here: rows marked Deleted are removed before serializing. A
-		/// failing write, such as an empty docPath, is swallowed with no report.
+		/// Deletion flags become final here: rows marked Deleted are removed before serializing.
+		/// Without a docPath there is nothing to save; a write that fails there is shown.
 		/// </summary>
 		public void save()
 		{
 			deletePreparedRecords();
 			try {
 				XmlSerializer serializer = new XmlSerializer(this.GetType());
-				TextWriter writer = new StreamWriter(this.docPath);
-				serializer.Serialize(writer, this);
-				writer.Close();
+				using (TextWriter writer = new StreamWriter(this.docPath)) {
+					serializer.Serialize(writer, this);
+				}
 			}
 			catch(Exception ex) {
 				string fault = ex.Message;
+				if(isValidPath()) {
+					MessageBox.Show("Das Verfahren konnte nicht unter \"" + docPath + "\" gespeichert werden:\n" + fault, "Speichern fehlgeschlagen");
+				}
 			}
 		}
 	}
@@ -452,9 +465,9 @@ namespace DTAus
 			doc.docPath = path;
 			try {
 				XmlSerializer serializer = new XmlSerializer(typeof(DTAUSDocument));
-				StreamReader reader = new StreamReader(doc.docPath);
-				doc = (DTAUSDocument) serializer.Deserialize(reader);
-				reader.Close();
+				using (StreamReader reader = new StreamReader(doc.docPath)) {
+					doc = (DTAUSDocument) serializer.Deserialize(reader);
+				}
 			}
 			catch(Exception ex) {
 				string fault = ex.Message;
@@ -463,8 +476,9 @@ namespace DTAus
 		}
 		
 		/// <summary>
-		/// Returns null only when the root element does not match the requested type; other read
-		/// errors return the passed-in doc with only docPath set.
+		/// Returns null when the root element does not match the requested type or the file is
+		/// there but cannot be read, so that no save overwrites it; a missing file returns the
+		/// passed-in doc with only docPath set, which the first save creates.
 		/// </summary>
 		private static DTAUSDocumentBase readDoc(string path, DTAUSDocumentBase doc)
 		{
@@ -472,19 +486,21 @@ namespace DTAus
 			doc.docPath = path;
 			try {
 				XmlSerializer serializer = new XmlSerializer(doc.GetType());
-				StreamReader reader = new StreamReader(doc.docPath);
-				System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(reader);
-				// No external entities or DTDs are resolved while reading the document.
-				xmlReader.XmlResolver = null;
-				if(serializer.CanDeserialize(xmlReader) == false) {
-					reader.Close();
-					return null;
+				using (StreamReader reader = new StreamReader(doc.docPath)) {
+					System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(reader);
+					// No external entities or DTDs are resolved while reading the document.
+					xmlReader.XmlResolver = null;
+					if(serializer.CanDeserialize(xmlReader) == false) {
+						return null;
+					}
+					doc = (DTAUSDocumentBase) serializer.Deserialize(xmlReader);
 				}
-				doc = (DTAUSDocumentBase) serializer.Deserialize(xmlReader);
-				reader.Close();
 			}
 			catch(Exception ex) {
 				string fault = ex.Message;
+				if(File.Exists(path)) {
+					return null;
+				}
 			}
 			return doc;
 		}
@@ -503,14 +519,16 @@ namespace DTAus
 
 		/// <summary>
 		/// Tries the current format first and falls back to converting the old DTAUSDocument format
-		/// when the root does not match.
+		/// when the root does not match; null when the file reads as neither.
 		/// </summary>
 		public static DTAUSDocument1 readDoc1(string path)
 		{
 			DTAUSDocument1 doc = (DTAUSDocument1) readDoc(path, new DTAUSDocument1());
 			if(doc == null) {
 				DTAUSDocument doca = readDocA(path);
-				doc = new DTAUSDocument1(doca);
+				if(doca != null) {
+					doc = new DTAUSDocument1(doca);
+				}
 			}
 			return doc;
 		}

@@ -60,7 +60,7 @@ namespace DTAus {
 			// If the page is not found under the startup path, a second location is tried. If
 			// neither has it, startup fails.
 			if (!File.Exists(basePath + filePath)) {
-				basePath = Application.StartupPath + "..\\GUI\\";
+				basePath = Application.StartupPath + "\\..\\GUI\\";
 			}
 
 			if (!File.Exists(basePath + filePath)) {
@@ -69,8 +69,9 @@ namespace DTAus {
 
 			wb.Navigate(new Uri(basePath + filePath));
 			// Navigate returns before a document exists. Later calls on wb.Document need it, so
-			// this waits until one is present.
+			// this waits until one is present, handling the messages that load it.
 			while (wb.Document == null) {
+				Application.DoEvents();
 				System.Threading.Thread.Sleep(100);
 			}
 
@@ -226,6 +227,9 @@ namespace DTAus {
 				doc.addDTAUSRecord();
 				updateDTAUSSpeichernPage();
 				doc.saveToDTAUS();
+				if (doc.lastError.Length > 0) {
+					MessageBox.Show(doc.lastError, "DTAUS Datei konnte nicht erzeugt werden!");
+				}
 			} catch (Exception e) {
 				MessageBox.Show(e.Message, "DTAUS Datei konnte nicht erzeugt werden!");
 			}
@@ -299,6 +303,7 @@ namespace DTAus {
 						doc.importCSVSource(openFileDialogBrowseTable.FileName, replaceContent);
 					}
 				} catch (Exception e) {
+					excelImporter.deleteTempCSVFiles();
 					MessageBox.Show(e.Message, "Laden der Quelltabelle fehlgeschlagen");
 				}
 				// After an import the table starts again at the first page.
@@ -335,7 +340,7 @@ namespace DTAus {
 
 			string content = "";
 			foreach (RecentFileData recfile in dtausSettings.recFiles) {
-				var path = recfile.path;
+				var path = System.Net.WebUtility.HtmlEncode(recfile.path);
 				// The "?" in each href is what wb_Navigating detects as an encoded "%3F" to open
 				// the file.
 				content += "<p><a href='?" + path + "'>" + path + "</a> <span>(" + recfile.lastUsed + ") </span><span class='icon delete' style='display:inline-block; cursor:pointer;' title='Aus Liste entfernen'></span></p>";
@@ -347,9 +352,12 @@ namespace DTAus {
 				e.GetType();
 			}
 
+			// Only the delete icon, the span with a title, removes its entry.
 			HtmlElementCollection spans = ele.GetElementsByTagName("span");
 			foreach (HtmlElement span in spans) {
-				span.Click += onRemoveRecentFile;
+				if (span.GetAttribute("title").Length > 0) {
+					span.Click += onRemoveRecentFile;
+				}
 			}
 		}
 
@@ -825,9 +833,9 @@ namespace DTAus {
 					dblbetrag = 0.0;
 
 					if (double.TryParse(value, out dblbetrag)) {
-						// Euros are turned into whole cents, and the cast drops any fraction:
-						// 12.345 becomes 1234. Input that does not parse leaves the amount empty.
-						record.Betrag = ((int)(dblbetrag * 100)).ToString();
+						// Euros are turned into whole cents, rounded to the nearest cent: 19.99
+						// becomes 1999. Input that does not parse leaves the amount empty.
+						record.Betrag = ((int)Math.Round(dblbetrag * 100)).ToString();
 					} else {
 						record.Betrag = "";
 					}
@@ -920,7 +928,13 @@ namespace DTAus {
 					query = query.Substring(query.IndexOf("%3F") + 3);
 					query = query.Replace('/', '\\');
 					doc.save();
-					doc = DTAUSDocumentFactory.readDoc1(query);
+					DTAUSDocument1 readdoc = DTAUSDocumentFactory.readDoc1(query);
+					if (readdoc == null) {
+						e.Cancel = true;
+						MessageBox.Show("Die Datei \"" + query + "\" ist kein lesbares Verfahren.", "Öffnen fehlgeschlagen");
+						return;
+					}
+					doc = readdoc;
 					doc.docPath = query;
 					updateRecent();
 					e.Cancel = true;
@@ -945,7 +959,12 @@ namespace DTAus {
 					case "OPEN":
 						if (openFileDialogVerfahren.ShowDialog() == DialogResult.OK) {
 							doc.save();
-							doc = DTAUSDocumentFactory.readDoc1(openFileDialogVerfahren.FileName);
+							DTAUSDocument1 readdoc = DTAUSDocumentFactory.readDoc1(openFileDialogVerfahren.FileName);
+							if (readdoc == null) {
+								MessageBox.Show("Die Datei \"" + openFileDialogVerfahren.FileName + "\" ist kein lesbares Verfahren.", "Öffnen fehlgeschlagen");
+								break;
+							}
+							doc = readdoc;
 							doc.docPath = openFileDialogVerfahren.FileName;
 							updateRecent();
 							wb.Navigate(new Uri(basePath + "auftraggeber.html"));

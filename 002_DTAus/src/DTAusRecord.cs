@@ -49,13 +49,16 @@ namespace DTAus
             filename += "\\dtaus0.txt";
             try
             {
-                FileStream ostream = new FileStream(filename, FileMode.Create);
-                BinaryWriter writer = new BinaryWriter(ostream);
-                writer.Write(data);
-                writer.Close();
+                using (FileStream ostream = new FileStream(filename, FileMode.Create))
+                {
+                    BinaryWriter writer = new BinaryWriter(ostream);
+                    writer.Write(data);
+                    writer.Close();
+                }
             }
-            catch (Exception)
+            catch (Exception e)
             { 
+                MessageBox.Show(e.Message, "DTAUS-Datei \"" + filename + "\" konnte nicht geschrieben werden");
             }
         }
 

@@ -134,9 +134,10 @@ namespace DTAus
             try
             {
                 XmlSerializer xs = new XmlSerializer(typeof(DTAUSSettings));
-                TextWriter writer = new StreamWriter(path);
-                xs.Serialize(writer, this);
-                writer.Close();
+                using (TextWriter writer = new StreamWriter(path))
+                {
+                    xs.Serialize(writer, this);
+                }
             }
             catch (Exception e)
             {
@@ -155,9 +156,10 @@ namespace DTAus
             try
             {
                 // A missing or unreadable file leaves the default instance in place.
-                StreamReader reader = new StreamReader(path);
-                ds = (DTAUSSettings)xs.Deserialize(reader);
-                reader.Close();
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    ds = (DTAUSSettings)xs.Deserialize(reader);
+                }
             }
             catch (Exception e)
             {

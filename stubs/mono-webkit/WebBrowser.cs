@@ -72,7 +72,7 @@ namespace Mono.WebKit
 
 		/// <summary>
 		/// Loads a page file, whatever the case of its name as on Windows, and finishes before it
-		/// returns: the form waits for its first document without pumping messages.
+		/// returns.
 		/// </summary>
 		private void Open(Uri uri)
 		{
