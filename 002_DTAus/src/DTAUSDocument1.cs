@@ -244,7 +244,7 @@ namespace DTAus
 			return x.Betrag.Length != y.Betrag.Length ? x.Betrag.Length.CompareTo(y.Betrag.Length) : x.Betrag.CompareTo(y.Betrag);
 		}
 		static int CompareByBetragDesc(Mitgliedsdaten x, Mitgliedsdaten y) {
-			return y.Betrag.Length != x.Betrag.Length ? y.Betrag.Length.CompareTo(x.Betrag.Length) : y.Betrag.CompareTo(x.Betrag);
+			return CompareByBetragAsc(y, x);
 		}
 		static int CompareByVornameAsc(Mitgliedsdaten x, Mitgliedsdaten y) {
 			return x.Vorname.CompareTo(y.Vorname);
