@@ -19,7 +19,7 @@ need() {
 
 need mono mono-devel
 need gcc gcc libc6-dev
-out=002_DTAus/src/bin/Debug/net48
+out=DTAus/src/bin/Debug/net48
 dotnet build tests/Tests.csproj -nologo -v q
 dotnet build stubs/mono-webkit/mono-webkit.csproj -nologo -v q -o "$out"
 gcc -shared -fPIC -o "$out/libole32.so" stubs/ole32/ole32.c
