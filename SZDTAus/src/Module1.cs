@@ -29,7 +29,7 @@ namespace std
 	/// 528 and 536 of the block, on 8-byte boundaries.
 	/// </summary>
 	[StructLayout(LayoutKind.Explicit, Size = 32)]
-	public unsafe struct y
+	public unsafe struct vector
 	{
 		[FieldOffset(0)]
 		public int first;
@@ -61,16 +61,6 @@ public static unsafe class Module1
 		Marshal.FreeHGlobal((IntPtr)ptr);
 	}
 
-	public static void* mf(uint size)
-	{
-		return @new(size);
-	}
-
-	public static void lz(void* ptr)
-	{
-		delete(ptr);
-	}
-
 	private static void* grow(void* ptr, int size)
 	{
 		if (ptr == null)
@@ -83,7 +73,7 @@ public static unsafe class Module1
 	/// <summary>
 	/// Sets up a block in place: all zeros, so the record list is empty.
 	/// </summary>
-	public static DTAusFile* hg(DTAusFile* file)
+	public static DTAusFile* initFile(DTAusFile* file)
 	{
 		for (int i = 0; i < 584; i++)
 		{
@@ -95,9 +85,9 @@ public static unsafe class Module1
 	/// <summary>
 	/// Releases the record list that the block holds.
 	/// </summary>
-	public static void hh(DTAusFile* file)
+	public static void freeRecords(DTAusFile* file)
 	{
-		std.y* list = (std.y*)((byte*)file + 516);
+		std.vector* list = (std.vector*)((byte*)file + 516);
 		delete(list->items);
 		delete(list->text);
 		list->items = null;
@@ -112,7 +102,7 @@ public static unsafe class Module1
 	/// </summary>
 	public static void push(DTAusFile* file, string[] fields)
 	{
-		std.y* list = (std.y*)((byte*)file + 516);
+		std.vector* list = (std.vector*)((byte*)file + 516);
 		int len = 0;
 		foreach (string field in fields)
 		{
@@ -134,7 +124,7 @@ public static unsafe class Module1
 
 	public static string[] record(DTAusFile* file, int index)
 	{
-		std.y* list = (std.y*)((byte*)file + 516);
+		std.vector* list = (std.vector*)((byte*)file + 516);
 		char* str = list->text + list->items[index];
 		string[] fields = new string[6];
 		for (int i = 0; i < 6; i++)
@@ -204,9 +194,10 @@ public static unsafe class Module1
 	}
 
 	/// <summary>
-	/// Fills the A record for a transaction type; the originator's fields follow with jm to jq.
+	/// Fills the A record for a transaction type; the originator's fields follow with setUserName
+	/// to setActiveDate.
 	/// </summary>
-	public static void kc(DTAusHeader* header, ETransactionType type)
+	public static void initHeader(DTAusHeader* header, ETransactionType type)
 	{
 		byte* a = (byte*)header;
 		field(a, 128, "0128A", false);
@@ -217,27 +208,27 @@ public static unsafe class Module1
 		a[127] = (byte)'1';
 	}
 
-	public static void jm(DTAusFile* file, sbyte* name)
+	public static void setUserName(DTAusFile* file, sbyte* name)
 	{
 		field((byte*)file + 23, 27, iso(name), false);
 	}
 
-	public static void jn(DTAusFile* file, sbyte* blz)
+	public static void setUserBLZ(DTAusFile* file, sbyte* blz)
 	{
 		field((byte*)file + 7, 8, iso(blz), true);
 	}
 
-	public static void jo(DTAusFile* file, sbyte* kto)
+	public static void setUserKtoNr(DTAusFile* file, sbyte* kto)
 	{
 		field((byte*)file + 60, 10, iso(kto), true);
 	}
 
-	public static void jp(DTAusFile* file, sbyte* date)
+	public static void setCurrentDate(DTAusFile* file, sbyte* date)
 	{
 		field((byte*)file + 50, 6, iso(date), true);
 	}
 
-	public static void jq(DTAusFile* file, sbyte* date)
+	public static void setActiveDate(DTAusFile* file, sbyte* date)
 	{
 		field((byte*)file + 95, 8, iso(date), true);
 	}
@@ -263,7 +254,7 @@ public static unsafe class Module1
 	/// Builds the C record of one list entry in 128-byte sections, and adds its account number,
 	/// BLZ and amount to sums.
 	/// </summary>
-	public static byte[] cr(DTAusFile* file, int index, long* sums)
+	public static byte[] buildCRecord(DTAusFile* file, int index, long* sums)
 	{
 		byte* a = (byte*)file;
 		string[] rec = record(file, index);
@@ -312,7 +303,7 @@ public static unsafe class Module1
 	/// <summary>
 	/// Writes the E record into the block at 388: the count and the three control sums.
 	/// </summary>
-	public static void er(DTAusFile* file, int count, long* sums)
+	public static void writeERecord(DTAusFile* file, int count, long* sums)
 	{
 		byte* e = (byte*)file + 388;
 		field(e, 128, "0128E", false);

@@ -16,8 +16,8 @@ public class SZDTAus : IDisposable
 	{
 		int num;
 		byte[] bytes = Encoding.GetEncoding("iso-8859-15").GetBytes(str);
-		// One extra byte holds the terminator. Callers free the buffer with Module1.lz.
-		sbyte* ptr = (sbyte*)Module1.mf((uint)((int)bytes.Length + 1));
+		// One extra byte holds the terminator. Callers free the buffer with Module1.delete.
+		sbyte* ptr = (sbyte*)Module1.@new((uint)((int)bytes.Length + 1));
 		ptr[bytes.Length] = 0;
 		num = 0;
 		if (0 < bytes.Length)
@@ -100,9 +100,9 @@ public class SZDTAus : IDisposable
 		{
 			if (dTAusFilePointer != null)
 			{
-				// If hg throws, flag stays false and the finally block frees the raw 584-byte
-				// block.
-				dTAusFilePointer1 = Module1.hg(dTAusFilePointer);
+				// If initFile throws, flag stays false and the finally block frees the raw
+				// 584-byte block.
+				dTAusFilePointer1 = Module1.initFile(dTAusFilePointer);
 			}
 			else
 			{
@@ -126,7 +126,7 @@ public class SZDTAus : IDisposable
 		DTAusFile* mDTAus = Module1._dtaus;
 		if (Module1._dtaus != null)
 		{
-			Module1.hh(Module1._dtaus);
+			Module1.freeRecords(Module1._dtaus);
 			Module1.delete((void*)mDTAus);
 		}
 	}
@@ -137,7 +137,7 @@ public class SZDTAus : IDisposable
 		DTAusFile* mDTAus = Module1._dtaus;
 		if (Module1._dtaus != null)
 		{
-			Module1.hh(Module1._dtaus);
+			Module1.freeRecords(Module1._dtaus);
 			Module1.delete((void*)mDTAus);
 		}
 		DTAusFile* dTAusFilePointer1 = (DTAusFile*)Module1.@new(584);
@@ -146,7 +146,7 @@ public class SZDTAus : IDisposable
 		{
 			if (dTAusFilePointer1 != null)
 			{
-				dTAusFilePointer = Module1.hg(dTAusFilePointer1);
+				dTAusFilePointer = Module1.initFile(dTAusFilePointer1);
 			}
 			else
 			{
@@ -170,7 +170,7 @@ public class SZDTAus : IDisposable
 		DTAusFile* mDTAus = Module1._dtaus;
 		if (Module1._dtaus != null)
 		{
-			Module1.hh(Module1._dtaus);
+			Module1.freeRecords(Module1._dtaus);
 			Module1.delete((void*)mDTAus);
 		}
 		DTAusFile* dTAusFilePointer1 = (DTAusFile*)Module1.@new(584);
@@ -179,7 +179,7 @@ public class SZDTAus : IDisposable
 		{
 			if (dTAusFilePointer1 != null)
 			{
-				dTAusFilePointer = Module1.hg(dTAusFilePointer1);
+				dTAusFilePointer = Module1.initFile(dTAusFilePointer1);
 			}
 			else
 			{
@@ -196,7 +196,7 @@ public class SZDTAus : IDisposable
 		}
 		Module1._dtaus = dTAusFilePointer;
 		*(int*)((byte*)dTAusFilePointer + 580) = (int)type;
-		Module1.kc((DTAusHeader*)dTAusFilePointer, type);
+		Module1.initHeader((DTAusHeader*)dTAusFilePointer, type);
 		*(int*)((byte*)Module1._dtaus + 560) = 0;
 		*(int*)((byte*)Module1._dtaus + 564) = 1;
 		*(int*)((byte*)Module1._dtaus + 548) = 2;
@@ -208,41 +208,41 @@ public class SZDTAus : IDisposable
 	public unsafe void SetUserName(string name)
 	{
 		sbyte* numPointer = this.stringToChar(name);
-		Module1.jm(Module1._dtaus, numPointer);
-		Module1.lz((void*)numPointer);
+		Module1.setUserName(Module1._dtaus, numPointer);
+		Module1.delete((void*)numPointer);
 	}
 
 	public unsafe void SetUserBLZ(string blz)
 	{
 		sbyte* numPointer = this.stringToChar(blz);
-		Module1.jn(Module1._dtaus, numPointer);
-		Module1.lz((void*)numPointer);
+		Module1.setUserBLZ(Module1._dtaus, numPointer);
+		Module1.delete((void*)numPointer);
 	}
 
 	public unsafe void SetUserKtoNr(string kto)
 	{
 		sbyte* numPointer = this.stringToChar(kto);
-		Module1.jo(Module1._dtaus, numPointer);
-		Module1.lz((void*)numPointer);
+		Module1.setUserKtoNr(Module1._dtaus, numPointer);
+		Module1.delete((void*)numPointer);
 	}
 
 	public unsafe void SetCurrentDate(string cd)
 	{
 		sbyte* numPointer = this.stringToChar(cd);
-		Module1.jp(Module1._dtaus, numPointer);
-		Module1.lz((void*)numPointer);
+		Module1.setCurrentDate(Module1._dtaus, numPointer);
+		Module1.delete((void*)numPointer);
 	}
 
 	public unsafe void SetActiveDate(string cd)
 	{
 		sbyte* numPointer = this.stringToChar(cd);
-		Module1.jq(Module1._dtaus, numPointer);
-		Module1.lz((void*)numPointer);
+		Module1.setActiveDate(Module1._dtaus, numPointer);
+		Module1.delete((void*)numPointer);
 	}
 
 	public unsafe int getRecordCount()
 	{
-		std.y* yPointer = (std.y*)((byte*)Module1._dtaus + 516);
+		std.vector* yPointer = (std.vector*)((byte*)Module1._dtaus + 516);
 		// The two pointers at 516 and 520 are 4 bytes apart. Their byte distance shifted by 2
 		// counts 4-byte entries, so 40 bytes gives 10 records.
 		return (*(int*)((byte*)yPointer + 4) - *(int*)yPointer) >> 2;
@@ -434,10 +434,10 @@ public class SZDTAus : IDisposable
 		int count = this.getRecordCount();
 		for (int i = 0; i < count; i++)
 		{
-			record = Module1.cr(Module1._dtaus, i, sums);
+			record = Module1.buildCRecord(Module1._dtaus, i, sums);
 			file.Write(record, 0, record.Length);
 		}
-		Module1.er(Module1._dtaus, count, sums);
+		Module1.writeERecord(Module1._dtaus, count, sums);
 		record = new byte[128];
 		Marshal.Copy((IntPtr)((byte*)Module1._dtaus + 388), record, 0, 128);
 		file.Write(record, 0, 128);
@@ -526,7 +526,7 @@ public class SZDTAus : IDisposable
 			DTAusFile* mDTAus = Module1._dtaus;
 			if (Module1._dtaus != null)
 			{
-				Module1.hh(Module1._dtaus);
+				Module1.freeRecords(Module1._dtaus);
 				Module1.delete((void*)mDTAus);
 				Module1._dtaus = null;
 			}
