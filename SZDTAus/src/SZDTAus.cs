@@ -17,7 +17,7 @@ public class SZDTAus : IDisposable
 		int num;
 		byte[] bytes = Encoding.GetEncoding("iso-8859-15").GetBytes(str);
 		// One extra byte holds the terminator. Callers free the buffer with Module1.delete.
-		sbyte* ptr = (sbyte*)Module1.@new((uint)((int)bytes.Length + 1));
+		sbyte* ptr = (sbyte*)Module1.@new((uint)(bytes.Length + 1));
 		ptr[bytes.Length] = 0;
 		num = 0;
 		if (0 < bytes.Length)
@@ -27,7 +27,7 @@ public class SZDTAus : IDisposable
 				ptr[num] = (sbyte)bytes[num];
 				num++;
 			}
-			while (num < (int)bytes.Length);
+			while (num < bytes.Length);
 		}
 		return ptr;
 	}
@@ -207,45 +207,45 @@ public class SZDTAus : IDisposable
 
 	public unsafe void SetUserName(string name)
 	{
-		sbyte* numPointer = this.stringToChar(name);
-		Module1.setUserName(Module1._dtaus, numPointer);
-		Module1.delete((void*)numPointer);
+		sbyte* chars = this.stringToChar(name);
+		Module1.setUserName(Module1._dtaus, chars);
+		Module1.delete(chars);
 	}
 
 	public unsafe void SetUserBLZ(string blz)
 	{
-		sbyte* numPointer = this.stringToChar(blz);
-		Module1.setUserBLZ(Module1._dtaus, numPointer);
-		Module1.delete((void*)numPointer);
+		sbyte* chars = this.stringToChar(blz);
+		Module1.setUserBLZ(Module1._dtaus, chars);
+		Module1.delete(chars);
 	}
 
 	public unsafe void SetUserKtoNr(string kto)
 	{
-		sbyte* numPointer = this.stringToChar(kto);
-		Module1.setUserKtoNr(Module1._dtaus, numPointer);
-		Module1.delete((void*)numPointer);
+		sbyte* chars = this.stringToChar(kto);
+		Module1.setUserKtoNr(Module1._dtaus, chars);
+		Module1.delete(chars);
 	}
 
 	public unsafe void SetCurrentDate(string cd)
 	{
-		sbyte* numPointer = this.stringToChar(cd);
-		Module1.setCurrentDate(Module1._dtaus, numPointer);
-		Module1.delete((void*)numPointer);
+		sbyte* chars = this.stringToChar(cd);
+		Module1.setCurrentDate(Module1._dtaus, chars);
+		Module1.delete(chars);
 	}
 
 	public unsafe void SetActiveDate(string cd)
 	{
-		sbyte* numPointer = this.stringToChar(cd);
-		Module1.setActiveDate(Module1._dtaus, numPointer);
-		Module1.delete((void*)numPointer);
+		sbyte* chars = this.stringToChar(cd);
+		Module1.setActiveDate(Module1._dtaus, chars);
+		Module1.delete(chars);
 	}
 
 	public unsafe int getRecordCount()
 	{
-		std.vector* yPointer = (std.vector*)((byte*)Module1._dtaus + 516);
+		std.vector* list = (std.vector*)((byte*)Module1._dtaus + 516);
 		// The two pointers at 516 and 520 are 4 bytes apart. Their byte distance shifted by 2
 		// counts 4-byte entries, so 40 bytes gives 10 records.
-		return (*(int*)((byte*)yPointer + 4) - *(int*)yPointer) >> 2;
+		return (list->last - list->first) >> 2;
 	}
 
 	public unsafe SZDTAusResult getResult()
@@ -516,12 +516,11 @@ public class SZDTAus : IDisposable
 		return true;
 	}
 
-	protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] 
-	bool flag)
+	protected virtual unsafe void Dispose(bool disposing)
 	{
-		// Nulling the pointer lets later Dispose calls skip the free. With flag false nothing is
-		// released.
-		if (flag)
+		// Nulling the pointer lets later Dispose calls skip the free. With disposing false nothing
+		// is released.
+		if (disposing)
 		{
 			DTAusFile* mDTAus = Module1._dtaus;
 			if (Module1._dtaus != null)
