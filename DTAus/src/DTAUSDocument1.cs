@@ -131,7 +131,7 @@ namespace DTAus
 				}
 				catch(Exception) {
 				}
-				double eur = ((double)cents)/100.0;
+				double eur = cents/100.0;
 				// The decimal separator follows the current culture, so it can be a comma inside
 				// the quoted field.
 				string betrag = eur.ToString("0.00");
@@ -446,9 +446,8 @@ namespace DTAus
 				}
 			}
 			catch(Exception ex) {
-				string fault = ex.Message;
 				if(isValidPath()) {
-					MessageBox.Show("Das Verfahren konnte nicht unter \"" + docPath + "\" gespeichert werden:\n" + fault, "Speichern fehlgeschlagen");
+					MessageBox.Show("Das Verfahren konnte nicht unter \"" + docPath + "\" gespeichert werden:\n" + ex.Message, "Speichern fehlgeschlagen");
 				}
 			}
 		}
@@ -469,8 +468,7 @@ namespace DTAus
 					doc = (DTAUSDocument) serializer.Deserialize(reader);
 				}
 			}
-			catch(Exception ex) {
-				string fault = ex.Message;
+			catch(Exception) {
 			}
 			return doc.Version;
 		}
@@ -496,8 +494,7 @@ namespace DTAus
 					doc = (DTAUSDocumentBase) serializer.Deserialize(xmlReader);
 				}
 			}
-			catch(Exception ex) {
-				string fault = ex.Message;
+			catch(Exception) {
 				if(File.Exists(path)) {
 					return null;
 				}
@@ -507,14 +504,12 @@ namespace DTAus
 		
 		private static DTAUSDocument readDocA(string path)
 		{
-			DTAUSDocument doc = new DTAUSDocument();
-			return (DTAUSDocument)readDoc(path, doc);
+			return (DTAUSDocument)readDoc(path, new DTAUSDocument());
 		}
 		
 		public static DTAUSDocument1 tryReadDoc(string path)
 		{
-			DTAUSDocument1 doc = (DTAUSDocument1) readDoc(path, new DTAUSDocument1());
-			return doc;
+			return (DTAUSDocument1) readDoc(path, new DTAUSDocument1());
 		}
 
 		/// <summary>

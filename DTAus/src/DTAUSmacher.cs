@@ -348,8 +348,7 @@ namespace DTAus {
 
 			try {
 				ele.InnerHtml = content;
-			} catch (Exception e) {
-				e.GetType();
+			} catch (Exception) {
 			}
 
 			// Only the delete icon, the span with a title, removes its entry.
@@ -368,8 +367,7 @@ namespace DTAus {
 			HtmlElement ele;
 			ele = wb.Document.GetElementById("FOOTER");
 			if (ele != null) {
-				Version version = new Version(Application.ProductVersion);
-				ele.InnerHtml = "<table width='100%'> <tr> <td>DTAUSmacher" + Application.ProductVersion.ToString() + " <span style='font-size:80%'>(RE: " + wb.Version + ")</span> by <a href='mailto:support@vendor.example'>J. Beispiel</a>, <a href='http://www.vendor.example' target='_blank'>vendor.example</a></td><td align='right'> Letzte Änderung: 31.01.2014</td></tr></table>";
+				ele.InnerHtml = "<table width='100%'> <tr> <td>DTAUSmacher" + Application.ProductVersion + " <span style='font-size:80%'>(RE: " + wb.Version + ")</span> by <a href='mailto:support@vendor.example'>J. Beispiel</a>, <a href='http://www.vendor.example' target='_blank'>vendor.example</a></td><td align='right'> Letzte Änderung: 31.01.2014</td></tr></table>";
 			}
 
 			initPageOnLoad();
@@ -1048,12 +1046,12 @@ namespace DTAus {
 		}
 
 		private void initPageOnLoad() {
-			Object[] arguments = { Application.ProductVersion.ToString() };
+			Object[] arguments = { Application.ProductVersion };
 			wb.Document.InvokeScript("initPageOnLoad", arguments);
 		}
 
 		public void updateWillkommenPage() {
-			Object[] arguments = { dtausSettings.Cookie, Application.ProductVersion.ToString() };
+			Object[] arguments = { dtausSettings.Cookie, Application.ProductVersion };
 			wb.Document.InvokeScript("updateWelcomeInfo", arguments);
 		}
 	}

@@ -25,8 +25,7 @@ namespace DTAus
 
         public bool fillDTAUS(SZDTAus dtaus)
         {
-            bool ret = dtaus.ReadFromMem(data);
-            return ret;
+            return dtaus.ReadFromMem(data);
         }
 
         public bool Deleted

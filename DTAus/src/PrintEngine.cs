@@ -34,12 +34,12 @@ namespace DTAus
             {
                 tBetrag = int.Parse(record.Betrag);
             }
-            catch (Exception e) { }
+            catch (Exception) { }
 
             string tBetragText;
             // Betrag is stored in cents, so 1250 becomes 12.50 €; the decimal separator follows
             // the current culture.
-            double tBetragDouble = (double)((double)tBetrag / 100.0);
+            double tBetragDouble = tBetrag / 100.0;
             tBetragText = tBetragDouble.ToString("0.00")+" €";
 
            string valid = record.isValidDTAUS() ? "valid" : "invalid";

@@ -97,13 +97,11 @@ namespace DTAus
 
         public void remove(String path)
         {
-            string s;
             foreach (RecentFileData d in recFiles)
             {
-                s = d.path;
-                // Ordinal comparison, unlike the == test in use(); only the first match is
-                // removed.
-                if (s.CompareTo(path) == 0)
+                // A culture-aware comparison, unlike the == test in use(); only the first match
+                // is removed.
+                if (d.path.CompareTo(path) == 0)
                 {
 
                     recFiles.Remove(d);
@@ -139,9 +137,8 @@ namespace DTAus
                     xs.Serialize(writer, this);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
             }
         }
 
@@ -161,9 +158,8 @@ namespace DTAus
                     ds = (DTAUSSettings)xs.Deserialize(reader);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
             }
  
             // The Cookie setter's save is suppressed by the reading flag, so a newly generated
