@@ -481,12 +481,12 @@ namespace DTAus {
 			String content = "";
 
 			int sumBetrag = 0;
-			int intdeleted = 0;
+			int intinvalid = 0;
 
 			for (int i = 0; i < doc.recordCount; i++) {
 				Mitgliedsdaten md = doc.Mitgliederliste[i];
 				if (!md.isValidDTAUS()) {
-					intdeleted += 1;
+					intinvalid += 1;
 				} else {
 					try {
 						betrag = Int32.Parse(md.Betrag);

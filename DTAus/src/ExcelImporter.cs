@@ -11,7 +11,7 @@ namespace DTAus
 	internal class ExcelImporter
 	{
 		private bool excelAvailable;
-		private List<string> tfc;
+		private List<string> tempFiles;
 		
 		/// <summary>
 		/// Starts Excel once only to see whether it is installed, then quits it; available stays
@@ -19,7 +19,7 @@ namespace DTAus
 		/// </summary>
 		public ExcelImporter()
 		{
-			tfc = new List<string>();
+			tempFiles = new List<string>();
 			Excel.Application obj = null;
 			try {
 				Type objType = Type.GetTypeFromCLSID(
@@ -44,7 +44,7 @@ namespace DTAus
 		
 		public void deleteTempCSVFiles()
 		{
-			foreach(string f in tfc) {
+			foreach(string f in tempFiles) {
 				FileInfo fi = new FileInfo(f);
 				if(fi.Exists)
 					fi.Delete();
@@ -84,14 +84,14 @@ namespace DTAus
 				true, 5, "", "", true,
 				Excel.XlPlatform.xlWindows, "\t", false, false, 0, false,
 				false, Excel.XlCorruptLoad.xlNormalLoad);
-			string targerFile = generateUniqueTempFileName();
+			string targetFile = generateUniqueTempFileName();
 			// Saves a CSV copy of the workbook and records the path so deleteTempCSVFiles can
 			// remove it later.
-			wb.SaveAs(targerFile, Excel.XlFileFormat.xlCSV, "", "", false, false, Excel.XlSaveAsAccessMode.xlNoChange, Excel.XlSaveConflictResolution.xlUserResolution, false, "", "", false);
-			tfc.Add(targerFile);
+			wb.SaveAs(targetFile, Excel.XlFileFormat.xlCSV, "", "", false, false, Excel.XlSaveAsAccessMode.xlNoChange, Excel.XlSaveConflictResolution.xlUserResolution, false, "", "", false);
+			tempFiles.Add(targetFile);
 			wb.Close(false, "", false);
 			obj.Quit();
-			return targerFile;
+			return targetFile;
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace DTAus
     class ODSImporter
     {
         bool ooAvailable;
-        List<string> tfc = new List<string>(); // temp files created
+        List<string> tempFiles = new List<string>();
         public ODSImporter()
         {
             // Bound by reflection so the project needs no compile-time reference to the UNO
@@ -37,7 +37,7 @@ namespace DTAus
         public void deleteTempCSVFiles()
         {
             FileInfo f;
-            foreach(string s in tfc)
+            foreach(string s in tempFiles)
             {
                 f = new FileInfo(s);
                 if (f.Exists)
